@@ -21,8 +21,8 @@ namespace cyteTra.AdapterRepository
         #region DataMembers
         private string _repositoryPath;
 
-        private System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, DataSetSQL.MyDataTableRow>> _dataSets = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, DataSetSQL.MyDataTableRow>>();
-        private static System.Collections.Generic.Dictionary<string, AdapterRepository> _repositories = new System.Collections.Generic.Dictionary<string, AdapterRepository>();
+        private System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Generic.Dictionary<string, DataSetSQL.MyDataTableRow>> _dataSets = new System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Generic.Dictionary<string, DataSetSQL.MyDataTableRow>>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, AdapterRepository> _repositories = new System.Collections.Concurrent.ConcurrentDictionary<string, AdapterRepository>();
         #endregion DataMembers
 
         #region Constructor
@@ -67,13 +67,13 @@ namespace cyteTra.AdapterRepository
                     if (!_repositories.ContainsKey(assemblyPath))
                     {
                         AdapterRepository ins = new AdapterRepository(assemblyPath);
-                        _repositories.Add(assemblyPath, ins);
+                        _repositories.TryAdd(assemblyPath, ins);
                     }
                 }
             }
 
-            // The pre-lock ContainsKey and this read take no lock, so they can run while another
-            // thread is adding under the lock; only the add itself is serialized.
+            // The pre-lock ContainsKey and this read take no lock; the concurrent dictionary keeps
+            // them safe while another thread is adding under the lock.
             return _repositories[assemblyPath];
         }
         #endregion Static Instance methods
@@ -240,7 +240,7 @@ namespace cyteTra.AdapterRepository
                     // for that file.
                     ht.Add(dtTableRow.Name, dtTableRow);
                 }
-                _dataSets.Add(dataSetName, ht);
+                _dataSets.TryAdd(dataSetName, ht);
             }
         }
         #endregion Private Helper Methods

@@ -29,14 +29,17 @@ namespace cyteTra.AdapterRepository
         {
             string key = DataSetName + "." + DataTableName;
             // The lock on the type means only one thread reads a definition file and fills both
-            // caches at a time. Either cache missing its key causes the whole file to be read.
+            // caches at a time. The whole file is read when its data set is not yet cached.
             lock (typeof(Util))
             {
-                if (!htDataTables.ContainsKey(key))
+                if (!htTables.ContainsKey(DataSetName))
                 {
                     FillHt(DataSetName);
                 }
             }
+            // An unknown table name gives null, as in AdapterRepository.
+            if (!htDataTables.ContainsKey(key))
+                return null;
             // A new adapter is built from the cached row on every call, so each caller gets its
             // own commands and connections.
             return GetRawDataAdapter((DataSetSQL.MyDataTableRow)htDataTables[key]);
@@ -45,6 +48,9 @@ namespace cyteTra.AdapterRepository
         public static SqlCommand GetCommand(string DataSetName, string DataTableName, CommandOperationType opType, SqlTransaction transaction)
         {
             SqlDataAdapter adapter = GetDataAdapter(DataSetName, DataTableName);
+            if (adapter == null)
+                return null;
+
             SqlCommand cmd = null;
             switch (opType)
             {
@@ -64,8 +70,8 @@ namespace cyteTra.AdapterRepository
                     cmd = adapter.DeleteCommand;
                     break;
             }
-            // This returns null when opType is not one of the four cases or the definition has no
-            // command of that type.
+            // This returns null when the table is unknown, opType is not one of the four cases or
+            // the definition has no command of that type.
             return cmd;
         }
 
@@ -86,6 +92,10 @@ namespace cyteTra.AdapterRepository
             cyteTra.Connection.Configuration.IConnectionProvider connProvider = cyteTra.Connection.ConnectionFactory.GetConnectionProvider();
 
             cyteTra.Connection.MySQLConnection mySQLConn = connProvider.GetConnection(connRef);
+            if (mySQLConn == null)
+            {
+                throw new Exception("ConnectionRef not found : " + connRef);
+            }
 
             // The connection is created but not opened, and the caller owns it.
             return new SqlConnection(mySQLConn.ConnectionString);

@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace cyteTra.AdapterRepository.Tests
@@ -92,6 +94,22 @@ namespace cyteTra.AdapterRepository.Tests
             Assert.Equal("ConnectionRef not found : 9", Assert.Throws<Exception>(() => Repository.GetConnection(9)).Message);
             Assert.Equal("ConnectionRef not found : 9", Assert.Throws<Exception>(() => Repository.GetDataAdapter("Test", "Item")).Message);
             Assert.Equal("ConnectionRef not found : 9", Assert.Throws<Exception>(() => Util.GetDataAdapter("Test", "Item")).Message);
+        }
+
+        [Fact]
+        public void InstanceGivesTheKeptRepositoryWhileAnotherThreadAddsPaths()
+        {
+            AdapterRepository kept = Repository;
+            Stopwatch watch = Stopwatch.StartNew();
+            Task adding = Task.Run(() =>
+            {
+                for (int i = 0; watch.ElapsedMilliseconds < 1000; i++)
+                    AdapterRepository.Instance(Path.Combine(Folder, "Added", i.ToString()));
+            });
+
+            while (!adding.IsCompleted)
+                Assert.Same(kept, Repository);
+            adding.Wait();
         }
 
         [Fact]
