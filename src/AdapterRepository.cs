@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using cyteTra.Connection.Configuration;
 using cyteTra.Connection;
 using Infoworld.Configuration;
 
@@ -66,8 +65,7 @@ namespace cyteTra.AdapterRepository
                 {
                     if (!_repositories.ContainsKey(assemblyPath))
                     {
-                        AdapterRepository ins = new AdapterRepository(assemblyPath);
-                        _repositories.TryAdd(assemblyPath, ins);
+                        _repositories.TryAdd(assemblyPath, new AdapterRepository(assemblyPath));
                     }
                 }
             }
@@ -137,8 +135,7 @@ namespace cyteTra.AdapterRepository
         {
             // Throws when no connection is defined for the reference, so a null adapter never
             // hides a bad reference.
-            IConnectionProvider cp = ConnectionFactory.GetConnectionProvider();
-            MySQLConnection mc = cp.GetConnection(_repositoryPath, connRef);
+            MySQLConnection mc = ConnectionFactory.GetConnectionProvider().GetConnection(_repositoryPath, connRef);
 
             if (mc == null)
                 throw new Exception("ConnectionRef not found : " + connRef);
@@ -155,8 +152,7 @@ namespace cyteTra.AdapterRepository
         private SqlDataAdapter GetRawDataAdapter(DataSetSQL.MyDataTableRow dtTableRow)
         {
             SqlDataAdapter da = new SqlDataAdapter();
-            DataSetSQL.MyCommandRow[] commandRows = dtTableRow.GetMyCommandRows();
-            foreach (DataSetSQL.MyCommandRow cmdRow in commandRows)
+            foreach (DataSetSQL.MyCommandRow cmdRow in dtTableRow.GetMyCommandRows())
             {
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = cmdRow.CommandText;
@@ -194,8 +190,7 @@ namespace cyteTra.AdapterRepository
 
         private static void FillParameters(SqlCommand cmd, DataSetSQL.MyCommandRow trCommandRow)
         {
-            DataSetSQL.MyParameterRow[] parameterRows = trCommandRow.GetMyParameterRows();
-            foreach (DataSetSQL.MyParameterRow paramRow in parameterRows)
+            foreach (DataSetSQL.MyParameterRow paramRow in trCommandRow.GetMyParameterRows())
             {
                 SqlParameter param = new SqlParameter();
                 param.ParameterName = paramRow.ParameterName;

@@ -89,9 +89,7 @@ namespace cyteTra.AdapterRepository
 
         public static SqlConnection GetConnection(int connRef)
         {
-            cyteTra.Connection.Configuration.IConnectionProvider connProvider = cyteTra.Connection.ConnectionFactory.GetConnectionProvider();
-
-            cyteTra.Connection.MySQLConnection mySQLConn = connProvider.GetConnection(connRef);
+            cyteTra.Connection.MySQLConnection mySQLConn = cyteTra.Connection.ConnectionFactory.GetConnectionProvider().GetConnection(connRef);
             if (mySQLConn == null)
             {
                 throw new Exception("ConnectionRef not found : " + connRef);
@@ -113,8 +111,7 @@ namespace cyteTra.AdapterRepository
                 // After an update, output parameter values are written back to the source row.
                 cmd.UpdatedRowSource = UpdateRowSource.OutputParameters;
 
-                cyteTra.Connection.Configuration.IConnectionProvider connProvider = cyteTra.Connection.ConnectionFactory.GetConnectionProvider();
-                cyteTra.Connection.MySQLConnection mySQLConn = connProvider.GetConnection(trCommandRow.ConnectionRef);
+                cyteTra.Connection.MySQLConnection mySQLConn = cyteTra.Connection.ConnectionFactory.GetConnectionProvider().GetConnection(trCommandRow.ConnectionRef);
                 if (mySQLConn == null)
                 {
                     // A reference with no configured connection stops the whole adapter from being
@@ -124,7 +121,7 @@ namespace cyteTra.AdapterRepository
                 cmd.Connection = new SqlConnection(mySQLConn.ConnectionString);
 
                 int connTimeOut = cmd.Connection.ConnectionTimeout;
-                switch (((CommandOperationType)Enum.Parse(typeof(CommandOperationType), trCommandRow.CommandOperationType, true)))
+                switch ((CommandOperationType)Enum.Parse(typeof(CommandOperationType), trCommandRow.CommandOperationType, true))
                 {
                     case CommandOperationType.Select:
                         adapter.SelectCommand = cmd;
@@ -210,10 +207,9 @@ namespace cyteTra.AdapterRepository
             tableCount = 0;
             foreach (DataSetSQL.MyDataTableRow dtTableRow in ds.MyDataTable)
             {
-                string name = DataSetName + "." + dtTableRow.Name;
                 // The key "DataSetName.TableName" must match the key built in GetDataAdapter. For
                 // example, set "Orders" and table "Item" give "Orders.Item".
-                htDataTables[name] = dtTableRow;
+                htDataTables[DataSetName + "." + dtTableRow.Name] = dtTableRow;
                 tableNames[tableCount] = dtTableRow.Name;
                 tableCount++;
             }
